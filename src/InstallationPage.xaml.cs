@@ -23,8 +23,8 @@ namespace InstHostWpf.Forms
         private bool abortPending = false;
         private String installPath;
         /// <summary>
-        /// Never assigned in the shown code: Prepare fills a local of the same name, so ResetState
-        /// and SendErrorMessage dereference this field as it stands.
+        /// Set by DoWork (Prepare fills only a local of the same name); ResetState and
+        /// SendErrorMessage read it.
         /// </summary>
         private IProductInstallInstruction product;
 
@@ -52,6 +52,29 @@ namespace InstHostWpf.Forms
             return true;
         }
 
+
+        /// <summary>
+        /// Starts the install, or the uninstall in the folder chosen on the path page, on a
+        /// background thread that reports back through this page.
+        /// </summary>
+        public void DoWork()
+        {
+            product = InstructionLoader.GetInstance().product;
+            string path = uninstallMode ? InstructionLoader.GetInstance().ChoosenPath : InstallPath;
+            installThread = new Thread(() =>
+            {
+                if (uninstallMode)
+                {
+                    product.Uninstall(path, this);
+                }
+                else
+                {
+                    product.Install(path, this);
+                }
+            });
+            installThread.IsBackground = true;
+            installThread.Start();
+        }
 
         public InstallationPage()
         {
@@ -87,6 +110,7 @@ namespace InstHostWpf.Forms
             {
                 //revert the changes
                 string completeMessage = errorTitile + (String.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
+                lastErrorMessage = completeMessage;
                 Logger.Write("Reverting installation");
 
                 // Queued on the dispatcher because errors may be raised from the install thread,

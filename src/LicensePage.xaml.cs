@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using InstInterface;
+using InstGlobal;
 using System.Windows.Baml2006;
 using System.Xaml;
 using System.Windows.Markup;
@@ -110,7 +111,7 @@ namespace InstHostWpf.Forms
             // An undetermined checkbox counts as checked.
             license.Sale.NeedActivate = activateHardware.IsChecked ?? true;
             AuthorizationService.GetInstance().GetLicenses(license);
-            if (AuthorizationService.GetInstance().ErrorCode == ErrorCodes.NoErrors)
+            if (AuthorizationService.GetInstance().ErrorCode == ErrCode.None)
             {
                 control.NextPage(PageName.AssemblySelector);
             }

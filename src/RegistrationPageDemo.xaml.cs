@@ -1,4 +1,5 @@
 using InstGlobal;
+using UserAuth = InstGlobal.UserAuth;
 using InstInterface;
 using InstHostWpf.Services;
 using System;

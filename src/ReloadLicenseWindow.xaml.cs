@@ -1,4 +1,5 @@
 using InstGlobal;
+using UserAuth = InstGlobal.UserAuth;
 using InstInterface;
 using InstHostWpf.Services;
 using System;
@@ -75,7 +76,7 @@ namespace InstHostWpf.Forms
                     if (!String.IsNullOrEmpty(user.Login) && !String.IsNullOrEmpty(user.PasswordHash))
                     {
                         ErrCode err = default;
-                        emailLabel.Text = UserAreaFunctions.Instance.ResolveUserLogin(user.Login, ref err);
+                        emailLabel.Text = UserAreaFunctions.Instance.ResolveUserLogin(user.Login, out err);
                         // The password box is filled with the stored hash, not the password.
                         // user.Password is only overwritten if the field is edited.
                         passwordLabel.Password = user.PasswordHash;

@@ -99,8 +99,7 @@ namespace InstHostWpf.Forms
 
             if (IsSuccess)
             {
-                // When the target is License, no navigation happens here.
-                if (nextPage != PageName.License) control.NextPage(nextPage);
+                control.NextPage(nextPage);
             }
             else
             {
@@ -113,8 +112,7 @@ namespace InstHostWpf.Forms
                     AdditionalButtonName = "Skip",
                     AdditionalButtonAction = (object o, RoutedEventArgs args) =>
                     {
-                        // Skip ignores the failed checks and continues to the page chosen above,
-                        // even when that page is License.
+                        // Skip ignores the failed checks and continues to the page chosen above.
                         control.NextPage(nextPage);
                     }
                 });
