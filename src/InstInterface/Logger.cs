@@ -10,7 +10,7 @@ namespace InstInterface
     {
         private static readonly object sync = new object();
 
-        public static string LogPath { get; } = Path.Combine(Path.GetTempPath(), "Installer.log");
+        private static readonly string logPath = Path.Combine(Path.GetTempPath(), "Installer.log");
 
         public static void Write(string message)
         {
@@ -31,7 +31,7 @@ namespace InstInterface
         {
             lock (sync)
             {
-                File.AppendAllText(LogPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}", DateTime.Now, level, message, Environment.NewLine));
+                File.AppendAllText(logPath, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}{3}", DateTime.Now, level, message, Environment.NewLine));
             }
         }
     }

@@ -13,14 +13,15 @@ namespace InstInterface.Requirements
         /// <summary>
         /// The file or folder checked, environment variables expanded.
         /// </summary>
-        public string CheckedPath { get; }
-        public string WarningText { get; }
-        public string ExternalLink { get; }
+        private readonly string checkedPath;
         /// <summary>
         /// Full path of the setup program, or null when there is none.
         /// </summary>
-        public string SetupPath { get; }
-        public bool SetupNeedsReboot { get; }
+        private readonly string setupPath;
+        private readonly bool setupNeedsReboot;
+
+        public string WarningText { get; }
+        public string ExternalLink { get; }
 
         public bool IsAvailable { get; private set; }
         public bool NoAddSoftware { get; set; }
@@ -29,11 +30,11 @@ namespace InstInterface.Requirements
 
         public ProductRequirement(string checkedPath, string warningText, string externalLink, string setupPath, bool setupNeedsReboot)
         {
-            CheckedPath = Environment.ExpandEnvironmentVariables(checkedPath);
+            this.checkedPath = Environment.ExpandEnvironmentVariables(checkedPath);
             WarningText = warningText;
             ExternalLink = externalLink;
-            SetupPath = setupPath;
-            SetupNeedsReboot = setupNeedsReboot;
+            this.setupPath = setupPath;
+            this.setupNeedsReboot = setupNeedsReboot;
         }
 
         /// <summary>
@@ -44,21 +45,21 @@ namespace InstInterface.Requirements
         {
             IsAvailable = Exists();
             NeedReboot = false;
-            if (!IsAvailable && !NoAddSoftware && SetupPath != null)
+            if (!IsAvailable && !NoAddSoftware && setupPath != null)
             {
                 try
                 {
-                    Logger.Write("Running the setup " + SetupPath);
-                    using (Process setup = Process.Start(SetupPath))
+                    Logger.Write("Running the setup " + setupPath);
+                    using (Process setup = Process.Start(setupPath))
                     {
                         setup.WaitForExit();
                     }
-                    NeedReboot = SetupNeedsReboot;
+                    NeedReboot = setupNeedsReboot;
                     IsAvailable = Exists();
                 }
                 catch (Exception e)
                 {
-                    Logger.Write("Error running the setup " + SetupPath, e);
+                    Logger.Write("Error running the setup " + setupPath, e);
                 }
             }
             BreakProccess = NeedReboot;
@@ -66,17 +67,17 @@ namespace InstInterface.Requirements
 
         private bool Exists()
         {
-            return File.Exists(CheckedPath) || Directory.Exists(CheckedPath);
+            return File.Exists(checkedPath) || Directory.Exists(checkedPath);
         }
 
         public override bool Equals(object obj)
         {
-            return obj is ProductRequirement other && string.Equals(CheckedPath, other.CheckedPath, StringComparison.OrdinalIgnoreCase);
+            return obj is ProductRequirement other && string.Equals(checkedPath, other.checkedPath, StringComparison.OrdinalIgnoreCase);
         }
 
         public override int GetHashCode()
         {
-            return StringComparer.OrdinalIgnoreCase.GetHashCode(CheckedPath);
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(checkedPath);
         }
     }
 }
