@@ -111,8 +111,8 @@ namespace Instructions
             catch (Exception e)
             {
                 Logger.Write("Installation error", e);
-                processor.InstallProcessError("Error installing " + ProductDescription.Name, e.Message);
                 Revert(created);
+                processor.InstallProcessError("Error installing " + ProductDescription.Name, e.Message);
                 processor.InstallProcessDone(false);
                 return;
             }

@@ -35,18 +35,21 @@ namespace Installer.Tests
         }
 
         [Fact]
-        public void InstallIntoAFolderThatCannotBeCreatedReportsTheErrorAndCopiesNothing()
+        public void InstallThatFailsAfterCopyingRemovesWhatItCopiedBeforeReportingTheError()
         {
             string folder = TestFiles.NewFolder();
-            var product = TestFiles.LoadProduct(folder, "", "a.txt");
-            string target = Path.Combine(folder, "Payload", "a.txt", "Target");
-            var processor = new RecordingProcessor();
+            var product = TestFiles.LoadProduct(folder, "", "a.txt", Path.Combine("lib", "b.txt"));
+            string target = Path.Combine(folder, "Target");
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(target, "lib"), "a file where the run needs a folder");
+            var processor = new RecordingProcessor() { CopiedFile = Path.Combine(target, "a.txt") };
 
             product.Install(target, processor);
 
+            Assert.Equal(new[] { 50 }, processor.Progress);
             Assert.Single(processor.Errors);
-            Assert.Empty(processor.Progress);
-            Assert.False(Directory.Exists(target));
+            Assert.False(processor.CopiedFileStoodAtError);
+            Assert.False(File.Exists(processor.CopiedFile));
             Assert.False(processor.Done);
         }
 

@@ -49,6 +49,12 @@ namespace Installer.Tests
         public List<string> Errors { get; } = new List<string>();
         public bool? Done { get; private set; }
 
+        /// <summary>
+        /// A file the run copies, and whether it still stood when the error was reported.
+        /// </summary>
+        public string CopiedFile { get; set; }
+        public bool CopiedFileStoodAtError { get; private set; }
+
         public void ReportProgress(string operationName, int progressState, bool writeToLog = true)
         {
             Progress.Add(progressState);
@@ -58,6 +64,7 @@ namespace Installer.Tests
         public void InstallProcessError(string errorTitile, string errorMessage)
         {
             Errors.Add(errorTitile + ": " + errorMessage);
+            CopiedFileStoodAtError = CopiedFile != null && File.Exists(CopiedFile);
         }
 
         public void InstallProcessDone(bool isSuccess)
