@@ -23,8 +23,7 @@ namespace InstHostWpf.Forms
         private bool abortPending = false;
         private String installPath;
         /// <summary>
-        /// Set by DoWork (Prepare fills only a local of the same name); ResetState and
-        /// SendErrorMessage read it.
+        /// Set by Prepare and again by DoWork; ResetState and SendErrorMessage read it.
         /// </summary>
         private IProductInstallInstruction product;
 
@@ -202,7 +201,7 @@ namespace InstHostWpf.Forms
             try
             {
                 authorizationService = AuthorizationService.GetInstance();
-                IProductInstallInstruction product = InstructionLoader.GetInstance().product;
+                product = InstructionLoader.GetInstance().product;
                 authorizationService.CurrentProduct = product;
                 ProductDescription productDescription = product.ProductDescription;
                 productInfoLabel.Text = String.Format("Installing {0}: {1}, v. {2}", productDescription.Name, productDescription.Locale, productDescription.Version);

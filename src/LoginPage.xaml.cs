@@ -131,14 +131,14 @@ namespace InstHostWpf.Forms
                 if (error == ErrCode.ERR_OK_ERR_SUCCESSFULL)
                 {
                     ChangeState(false);
-                    // The result of GetLicense is ignored; the outcome is read from ErrorCode,
-                    // ProductLicense and Accessibilities.
-                    await Task.Run(() =>
-                    {
-                        return authorizationService.GetLicense();
-                    });
                     try
                     {
+                        // The result of GetLicense is ignored; the outcome is read from ErrorCode,
+                        // ProductLicense and Accessibilities.
+                        await Task.Run(() =>
+                        {
+                            return authorizationService.GetLicense();
+                        });
                         if (authorizationService.ErrorCode != ErrCode.ERR_OK_ERR_SUCCESSFULL)
                         {
                             control.ErrorPage(this.id, new ErrorPageInfo { IsManyMessages = false, IsRepeatable = true, Title = "Error obtaining license", Message = EnumSupport.GetEnumDescription(authorizationService.ErrorCode) });

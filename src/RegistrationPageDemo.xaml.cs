@@ -91,19 +91,19 @@ namespace InstHostWpf.Forms
                 if (isValidEmail)
                 {
                     Logger.Write("registration attempt");
-                    // Registration runs off the UI thread. ErrorCode is read inside the same task
-                    // so that error reflects this call.
-                    await Task.Run(() =>
-                    {
-                        authorizationService.Registration(new UserAuth.User()
-                        {
-                            Login = login,
-                            Password = ""
-                        });
-                        error = authorizationService.ErrorCode;
-                    });
                     try
                     {
+                        // Registration runs off the UI thread. ErrorCode is read inside the same
+                        // task so that error reflects this call.
+                        await Task.Run(() =>
+                        {
+                            authorizationService.Registration(new UserAuth.User()
+                            {
+                                Login = login,
+                                Password = ""
+                            });
+                            error = authorizationService.ErrorCode;
+                        });
                         // An e-mail that already exists goes to the sign-in page, with the login
                         // as its parameter, instead of requesting a licence.
                         if (error == ErrCode.LOGIN_EXIST)
@@ -111,9 +111,10 @@ namespace InstHostWpf.Forms
                             control.NextPage(PageName.RegistrationPage, login);
                             return;
                         }
-                        // The returned flag is not inspected; success is judged only by the
-                        // service's ErrorCode read after the task.
-                        bool isLicense = await Task.Run(() => authorizationService.GetLicense());
+                        // A failed registration asks for no licence and leaves its ErrorCode for
+                        // the check below. The returned flag is not inspected; success is judged
+                        // only by the service's ErrorCode read after the task.
+                        bool isLicense = error == ErrCode.None && await Task.Run(() => authorizationService.GetLicense());
                         if ((int)authorizationService.ErrorCode != 0)
                         {
                             // IsRepeatable with this page id lets the user come back and try

@@ -68,17 +68,10 @@ namespace InstHostWpf.Forms
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // The flags are only ever set to true, so an unchecked box leaves the product's
-            // existing value unchanged.
-            if(deleteFromAppCheck.IsChecked == true)
-            {
-                InstructionLoader.GetInstance().product.UninstallIsDeleteFromAppData = true;
-            }
-
-            if (deleteAllCheck.IsChecked == true)
-            {
-                InstructionLoader.GetInstance().product.UninstallIsDeleteFromProgramFiles = true;
-            }
+            // Each flag follows its box, so a box unchecked on a later pass clears an earlier
+            // choice.
+            InstructionLoader.GetInstance().product.UninstallIsDeleteFromAppData = deleteFromAppCheck.IsChecked == true;
+            InstructionLoader.GetInstance().product.UninstallIsDeleteFromProgramFiles = deleteAllCheck.IsChecked == true;
             // The same next page is used whichever options were chosen.
             control.NextPage(PageName.DirectorySelection);
         }

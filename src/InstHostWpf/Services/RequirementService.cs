@@ -18,6 +18,9 @@ namespace InstHostWpf.Services
         internal const int TOKEN_QUERY = 0x00000008;
         internal const int TOKEN_ADJUST_PRIVILEGES = 0x00000020;
         internal const string SE_SHUTDOWN_NAME = "SeShutdownPrivilege";
+        internal const uint SHTDN_REASON_MAJOR_APPLICATION = 0x00040000;
+        internal const uint SHTDN_REASON_MINOR_INSTALLATION = 0x00000002;
+        internal const uint SHTDN_REASON_FLAG_PLANNED = 0x80000000;
         /// <summary>
         /// Layout must match the native single-entry TOKEN_PRIVILEGES: a count, one LUID and its
         /// attributes, packed with no padding.
@@ -46,7 +49,7 @@ namespace InstHostWpf.Services
 
         [DllImport("advapi32.dll", EntryPoint = "InitiateSystemShutdownEx")]
         private static extern int InitiateSystemShutdown(string lpMachineName, string lpMessage, int
-            dwTimeout, bool bForceAppsClosed, bool bRebootAfterShutdown);
+            dwTimeout, bool bForceAppsClosed, bool bRebootAfterShutdown, uint dwReason);
         [DllImport("advapi32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall,
                ref TokPriv1Luid newst, int len, IntPtr prev, IntPtr relen);
@@ -56,6 +59,9 @@ namespace InstHostWpf.Services
 
         [DllImport("advapi32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool OpenProcessToken(IntPtr h, int acc, ref IntPtr phtok);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        internal static extern bool CloseHandle(IntPtr handle);
 
         [DllImport("advapi32.dll", SetLastError = true)]
         internal static extern bool LookupPrivilegeValue(string host, string name, ref long pluid);
@@ -135,9 +141,11 @@ namespace InstHostWpf.Services
                 // InitiateSystemShutdownEx, or the call is refused.
                 SetPriv();
                 // Reboot after a 10-second timeout on the local machine, without forcing other
-                // applications closed.
-                InitiateSystemShutdown(null, null, 10, false, true);
-                System.Windows.Forms.Application.Exit();
+                // applications closed, giving a planned application installation as the reason.
+                InitiateSystemShutdown(null, null, 10, false, true, SHTDN_REASON_MAJOR_APPLICATION |
+                    SHTDN_REASON_MINOR_INSTALLATION | SHTDN_REASON_FLAG_PLANNED);
+                // The installation has not run, so the installer ends as failed.
+                Environment.Exit(1);
             }
         }
 
@@ -188,6 +196,7 @@ namespace InstHostWpf.Services
                     LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref privilege1_luid.Luid);
                     AdjustTokenPrivileges(hproc, false, ref privilege1_luid, 0, IntPtr.Zero,
                         IntPtr.Zero);
+                    CloseHandle(hproc);
                 }
             }
             catch (Exception e)
