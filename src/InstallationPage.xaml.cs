@@ -23,7 +23,7 @@ namespace InstHostWpf.Forms
         private bool abortPending = false;
         private String installPath;
         /// <summary>
-        /// Set by Prepare and again by DoWork; ResetState and SendErrorMessage read it.
+        /// Set by Prepare; DoWork, ResetState and SendErrorMessage read it.
         /// </summary>
         private IProductInstallInstruction product;
 
@@ -58,7 +58,6 @@ namespace InstHostWpf.Forms
         /// </summary>
         public void DoWork()
         {
-            product = InstructionLoader.GetInstance().product;
             string path = uninstallMode ? InstructionLoader.GetInstance().ChoosenPath : InstallPath;
             installThread = new Thread(() =>
             {
