@@ -20,9 +20,9 @@ namespace InstHostWpf.Forms
         /// Default argument never applies, because a call without arguments binds to the
         /// parameterless constructor.
         /// </summary>
-        public ExitConfirm(bool isUninstallMod = false) : this()
+        public ExitConfirm(bool isUninstallMode = false) : this()
         {
-            if (isUninstallMod)
+            if (isUninstallMode)
             {
                 Question.Text = "Are you sure you want to cancel the removal process?";
             }

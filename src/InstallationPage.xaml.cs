@@ -99,7 +99,7 @@ namespace InstHostWpf.Forms
         /// Only the first error per run is handled; abortPending stays set until Prepare clears it,
         /// so later errors from the same run are dropped.
         /// </summary>
-        public void InstallProcessError(String errorTitile, string errorMessage)
+        public void InstallProcessError(String errorTitle, string errorMessage)
         {
             if (abortPending)
                 return;
@@ -107,7 +107,7 @@ namespace InstHostWpf.Forms
             try
             {
                 //revert the changes
-                string completeMessage = errorTitile + (String.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
+                string completeMessage = errorTitle + (String.IsNullOrEmpty(errorMessage) ? "" : ": \n" + errorMessage);
                 lastErrorMessage = completeMessage;
                 Logger.Write("Reverting installation");
 

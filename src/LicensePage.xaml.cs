@@ -50,19 +50,19 @@ namespace InstHostWpf.Forms
                activateHardware.IsChecked = SilentInstallerService.ActivateHardware;
                if (!string.IsNullOrEmpty(SilentInstallerService.SaleID))
                {
-                   object findedLicense = null;
+                   object foundLicense = null;
                    foreach (var license in Licenses.Items)
                    {
                        var listItem = license as ListItemsContainer;
                        if (listItem?.License.Sale.Id == SilentInstallerService.SaleID)
                        {
-                           findedLicense = license;
+                           foundLicense = license;
                            break;
                        }
                    }
-                   if (findedLicense != null)
+                   if (foundLicense != null)
                    {
-                       Licenses.SelectedItem = findedLicense;
+                       Licenses.SelectedItem = foundLicense;
                    }
                    else
                    {

@@ -61,9 +61,9 @@ namespace Installer.Tests
             IsAbortedByUser = AbortOnProgress;
         }
 
-        public void InstallProcessError(string errorTitile, string errorMessage)
+        public void InstallProcessError(string errorTitle, string errorMessage)
         {
-            Errors.Add(errorTitile + ": " + errorMessage);
+            Errors.Add(errorTitle + ": " + errorMessage);
             CopiedFileStoodAtError = CopiedFile != null && File.Exists(CopiedFile);
         }
 
