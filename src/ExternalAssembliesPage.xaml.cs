@@ -75,10 +75,10 @@ namespace InstHostWpf.Forms
                 var cynerexSubKeys = RegistryActions.GetSubKeys(cynerexKey);
                 foreach (var cynerexSubKey in cynerexSubKeys)
                 {
-                    var productKeyNames = RegistryActions.GetSubKeys(cynerexSubKey);
-                    foreach (var productKeName in productKeyNames)
+                    var productKeys = RegistryActions.GetSubKeys(cynerexSubKey);
+                    foreach (var productKey in productKeys)
                     {
-                        var versionsKeys = RegistryActions.GetSubKeys(productKeName);
+                        var versionsKeys = RegistryActions.GetSubKeys(productKey);
                         foreach (var versionKey in versionsKeys)
                         {
                             try

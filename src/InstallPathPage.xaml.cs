@@ -130,22 +130,22 @@ namespace InstHostWpf.Forms
 
                 foreach (var key in keyArray)
                 {
-                    var keyAssemblyArray = RegistryActions.GetSubKeys(key);
+                    var keyProductArray = RegistryActions.GetSubKeys(key);
 
-                    foreach (var keyAssembly in keyAssemblyArray)
+                    foreach (var keyProduct in keyProductArray)
                     {
-                        var keyVersionArray = RegistryActions.GetSubKeys(keyAssembly);
+                        var keyVersionArray = RegistryActions.GetSubKeys(keyProduct);
 
                         foreach (var keyVersion in keyVersionArray)
                         {
                             // If InstallDir is missing, the null concatenates as empty and leaves
                             // the relative "\Progs\ExternalAssemblies\", which is then tested as
                             // it stands.
-                            var installDir = keyVersion?.GetValue("InstallDir")?.ToString() + "\\Progs\\ExternalAssemblies\\";
+                            var externalAssembliesFolder = keyVersion?.GetValue("InstallDir")?.ToString() + "\\Progs\\ExternalAssemblies\\";
 
-                            if (Directory.Exists(installDir))
+                            if (Directory.Exists(externalAssembliesFolder))
                             {
-                                if (Directory.GetFiles(installDir, "*.*", SearchOption.AllDirectories).Length > 0)
+                                if (Directory.GetFiles(externalAssembliesFolder, "*.*", SearchOption.AllDirectories).Length > 0)
                                 {
                                     return true;
                                 }
