@@ -48,7 +48,7 @@ namespace InstHostWpf.Services
         public bool NeedReboot { get; set; }
 
         [DllImport("advapi32.dll", EntryPoint = "InitiateSystemShutdownEx")]
-        private static extern int InitiateSystemShutdown(string lpMachineName, string lpMessage, int
+        private static extern int InitiateSystemShutdownEx(string lpMachineName, string lpMessage, int
             dwTimeout, bool bForceAppsClosed, bool bRebootAfterShutdown, uint dwReason);
         [DllImport("advapi32.dll", ExactSpelling = true, SetLastError = true)]
         internal static extern bool AdjustTokenPrivileges(IntPtr htok, bool disall,
@@ -142,7 +142,7 @@ namespace InstHostWpf.Services
                 SetPriv();
                 // Reboot after a 10-second timeout on the local machine, without forcing other
                 // applications closed, giving a planned application installation as the reason.
-                InitiateSystemShutdown(null, null, 10, false, true, SHTDN_REASON_MAJOR_APPLICATION |
+                InitiateSystemShutdownEx(null, null, 10, false, true, SHTDN_REASON_MAJOR_APPLICATION |
                     SHTDN_REASON_MINOR_INSTALLATION | SHTDN_REASON_FLAG_PLANNED);
                 // The installation has not run, so the installer ends as failed.
                 Environment.Exit(1);
@@ -161,15 +161,15 @@ namespace InstHostWpf.Services
         {
             try
             {
-                var hklm = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
-                if (hklm != null)
+                var softwareKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true);
+                if (softwareKey != null)
                 {
-                    var of = hklm.GetSubKeyNames().Contains("CyneRex") ?
-                        hklm.OpenSubKey("CyneRex", true) : hklm.CreateSubKey("CyneRex");
-                    // Stores the current time in DateTime.ToBinary form under the product key as
+                    var manufacturerKey = softwareKey.GetSubKeyNames().Contains("CyneRex") ?
+                        softwareKey.OpenSubKey("CyneRex", true) : softwareKey.CreateSubKey("CyneRex");
+                    // Stores the current time in DateTime.ToBinary form under the manufacturer key as
                     // the reboot marker.
-                    of?.SetValue("NeedReboot", DateTime.Now.ToBinary());
-                    of?.Close();
+                    manufacturerKey?.SetValue("NeedReboot", DateTime.Now.ToBinary());
+                    manufacturerKey?.Close();
                 }
             }
             catch (Exception e)
@@ -183,20 +183,20 @@ namespace InstHostWpf.Services
         {
             try
             {
-                var hproc = IntPtr.Zero;
+                var tokenHandle = IntPtr.Zero;
                 if (OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, 
-                    ref hproc))
+                    ref tokenHandle))
                 {
-                    var privilege1_luid = new TokPriv1Luid();
-                    privilege1_luid.Count = 1;
-                    privilege1_luid.Attr = SE_PRIVILEGE_ENABLED;
-                    privilege1_luid.Luid = 0;
+                    var privileges = new TokPriv1Luid();
+                    privileges.Count = 1;
+                    privileges.Attr = SE_PRIVILEGE_ENABLED;
+                    privileges.Luid = 0;
                     // Count of 1 and SE_PRIVILEGE_ENABLED turn on exactly the looked-up shutdown
                     // privilege.
-                    LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref privilege1_luid.Luid);
-                    AdjustTokenPrivileges(hproc, false, ref privilege1_luid, 0, IntPtr.Zero,
+                    LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref privileges.Luid);
+                    AdjustTokenPrivileges(tokenHandle, false, ref privileges, 0, IntPtr.Zero,
                         IntPtr.Zero);
-                    CloseHandle(hproc);
+                    CloseHandle(tokenHandle);
                 }
             }
             catch (Exception e)
