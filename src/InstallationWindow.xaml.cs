@@ -59,12 +59,12 @@ namespace InstHostWpf.Forms
             // asks for confirmation.
             if (control.CurrentPageName != PageName.Success && control.CurrentPageName != PageName.ErrorPage)
             {
-                bool isDeleteWindow = false;
+                bool isUninstallMode = false;
                 if (InstructionLoader.GetInstance().product.Status == ProductInstructionStatusEnum.Uninstall)
                 {
-                    isDeleteWindow = true;
+                    isUninstallMode = true;
                 }
-                ExitConfirm exitConfirm = new ExitConfirm(isDeleteWindow)
+                ExitConfirm exitConfirm = new ExitConfirm(isUninstallMode)
                 {
                     Owner = this
                 };

@@ -29,7 +29,7 @@ namespace InstHostWpf.Forms
         /// True while the fields hold credentials loaded from the registry; the stored user is then
         /// sent as is instead of being rebuilt from the fields.
         /// </summary>
-        bool dirtyFlag;
+        bool isSavedLogin;
         User user;
         /// <summary>
         /// At most three attempts are made per set of input; any edit to the e-mail or password
@@ -55,7 +55,7 @@ namespace InstHostWpf.Forms
             RemindLink.Inlines.Clear();
             RemindLink.Inlines.Add("Password hint");
 
-            dirtyFlag = false;
+            isSavedLogin = false;
             tries = 0;
         }
 
@@ -114,9 +114,9 @@ namespace InstHostWpf.Forms
                     Logger.Write("Authentication attempt");
                     await Task.Run(() =>
                         {
-                            // With dirtyFlag set, the field password holds the stored hash, so the
+                            // With isSavedLogin set, the field password holds the stored hash, so the
                             // registry-loaded user object is used unchanged.
-                            if (!dirtyFlag)
+                            if (!isSavedLogin)
                             {
                                 user = new User() { Login = login, Password = password };
                             }
@@ -258,9 +258,9 @@ namespace InstHostWpf.Forms
         /// </summary>
         private void emailLabel_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (dirtyFlag)
+            if (isSavedLogin)
             {
-                dirtyFlag = false;
+                isSavedLogin = false;
                 emailLabel.Text = "";
                 passwordLabel.Password = "";
             }
@@ -273,7 +273,7 @@ namespace InstHostWpf.Forms
         public void Prepare(object param = null)
         {
             tries = 0;
-            dirtyFlag = false;
+            isSavedLogin = false;
 
             // Prefill runs synchronously on the UI thread before the controls are unblocked.
             this.Dispatcher.Invoke(PrepareDispatcher);
@@ -292,7 +292,7 @@ namespace InstHostWpf.Forms
             {
                 this.emailLabel.Text = SilentInstallerService.InputLogin;
                 this.passwordLabel.Password = SilentInstallerService.InputPassword;
-                dirtyFlag = false;
+                isSavedLogin = false;
             }
             else
             {
@@ -306,7 +306,7 @@ namespace InstHostWpf.Forms
                     {
                         emailLabel.Text = UserAreaFunctions.Instance.ResolveUserLogin(user.Login, out errorCode);
                         passwordLabel.Password = user.PasswordHash;
-                        dirtyFlag = true;
+                        isSavedLogin = true;
                     }
                 }
                 else
