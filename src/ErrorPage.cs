@@ -5,9 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using InstInterface;
-using System.Windows.Baml2006;
-using System.Xaml;
-using System.Windows.Markup;
 
 namespace InstHostWpf.Forms
 {
