@@ -115,7 +115,7 @@ namespace InstHostWpf.Forms
                         // the check below. The returned flag is not inspected; success is judged
                         // only by the service's ErrorCode read after the task.
                         bool isLicense = error == ErrCode.None && await Task.Run(() => authorizationService.GetLicense());
-                        if ((int)authorizationService.ErrorCode != 0)
+                        if (authorizationService.ErrorCode != ErrCode.None)
                         {
                             // IsRepeatable with this page id lets the user come back and try
                             // again.

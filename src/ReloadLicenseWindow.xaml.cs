@@ -55,7 +55,7 @@ namespace InstHostWpf.Forms
             if (splash != null)
             {
                 // A zero TimeSpan closes the splash screen at once, with no fade.
-                splash.Close(new TimeSpan(0, 0, 0));
+                splash.Close(TimeSpan.Zero);
             }
         }
 
